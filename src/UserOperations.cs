@@ -204,8 +204,8 @@ namespace SupportLib
                     });
                 }
 
-                accessibles.ForEach(x => x.CheckAvailability());
-                // Only the pairs that pass CheckAvailability are returned.
+                accessibles.ForEach(x => x.DefineOperations());
+                // Only the pairs that DefineOperations finds available are returned.
                 accessibles = accessibles.FindAll(x => x.IsAvailable);
             }
             finally

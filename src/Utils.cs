@@ -7,13 +7,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Globals_Static;
-using InstEUInterfaces.Global;
 using Microsoft.Win32;
 using Description = System.ComponentModel.DescriptionAttribute;
 using InstUniPacker;
 using InstInterface;
-using InstEUInterfaces;
-using DescriptionCountry;
 
 namespace SupportLib
 {
@@ -24,7 +21,7 @@ namespace SupportLib
     {
         #region ToErrCode
 
-        public static ErrCode ToErrCode(string errorText)
+        public static ErrCode ToErrCode(this string errorText)
         {
             // Throws on null input. Case is folded so server texts match the PC constants
             // regardless of case.
@@ -313,8 +310,8 @@ namespace SupportLib
         }
 
         /// <summary>
-        /// Stores the time as a QWORD from ToBinary, while readers parse a string; failures, such
-        /// as a missing key, are only logged.
+        /// Stores the time as the string form of ToBinary, as readers parse it; failures, such as
+        /// a missing key, are only logged.
         /// </summary>
         public static void SetLastLicenseHelperStart( string manufacturer, string locale, string product, string version, DateTime dateTime )
         {
@@ -323,7 +320,7 @@ namespace SupportLib
                 string regName = string.Format(PC.s19, manufacturer, locale, product, version);
                 using (RegistryKey mainKey = Registry.CurrentUser.OpenSubKey(regName, true))
                 {
-                    mainKey.SetValue(PC.s36, dateTime.ToBinary());
+                    mainKey.SetValue(PC.s36, dateTime.ToBinary().ToString());
                 }
             }catch(Exception ex)
             {

@@ -1,0 +1,7 @@
+namespace InstInterface
+{
+    public class License
+    {
+        public byte[] Content { get; set; }
+    }
+}
