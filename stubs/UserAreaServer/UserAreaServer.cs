@@ -2,8 +2,9 @@
 // the posts of WebServiceFunctions ("key$value" pairs joined with "@") with <response>...</response>.
 // Sign-in is a plain stand-in with its accounts in memory. Billing answers unpaid: only a test's
 // own AddPurchase or AddSale call gives an account a purchase or a sale. The licence server always
-// refuses, and so does the trial (demo sale). Replies other than sign-in are packed with the
-// server's private key below, whose public half is WebServiceFunctions.PublicKey.
+// refuses, and so does the trial (demo sale), also on their SOAP 1.1 services. Replies other than
+// sign-in are packed with the server's private key below, whose public half is
+// WebServiceFunctions.PublicKey.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -94,8 +95,12 @@ namespace UserAreaServer
                 using (var reader = new StreamReader(context.Request.InputStream, Encoding.UTF8))
                     body = reader.ReadToEnd();
                 var name = Path.GetFileNameWithoutExtension(context.Request.Url.AbsolutePath);
-                lock (_accounts)
-                    reply = "<response>" + SecurityElement.Escape(Answer(name, ReadFields(body))) + "</response>";
+                var soapAction = context.Request.Headers["SOAPAction"];
+                if (soapAction != null)
+                    reply = SoapAnswer(soapAction.Trim('"').Split('/').Last());
+                else
+                    lock (_accounts)
+                        reply = "<response>" + SecurityElement.Escape(Answer(name, ReadFields(body))) + "</response>";
             }
             var bytes = Encoding.UTF8.GetBytes(reply);
             context.Response.ContentType = "text/xml; charset=utf-8";
@@ -173,6 +178,21 @@ namespace UserAreaServer
                 default:
                     return "error:" + PC.s11;
             }
+        }
+
+        /// <summary>
+        /// The SOAP 1.1 services ActivateHardware (the licence server) and DemoService (the trial)
+        /// always refuse.
+        /// </summary>
+        private static string SoapAnswer(string operation)
+        {
+            XNamespace soap = "http://schemas.xmlsoap.org/soap/envelope/";
+            XNamespace tempuri = "http://tempuri.org/";
+            var demoService = new[] { "RegisterUser", "RegisterUserExt", "PutUsage", "GetCaptcha", "PassCaptcha" };
+            var result = operation == "PassCaptcha" ? "false" : "error:" + (demoService.Contains(operation) ? PC.s6 : PC.s11);
+            return new XElement(soap + "Envelope", new XAttribute(XNamespace.Xmlns + "soap", soap),
+                new XElement(soap + "Body", new XElement(tempuri + (operation + "Response"),
+                    new XElement(tempuri + (operation + "Result"), result)))).ToString();
         }
 
         private static string SalesXml(Account account)
