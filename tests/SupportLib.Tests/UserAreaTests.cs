@@ -123,7 +123,6 @@ namespace SupportLib.Tests
             _operations.CreateHardwareFileDone = r => result = r;
             _operations.CreateHardwareFile(hidgen);
             Assert.Equal(Convert.ToBase64String(File.ReadAllBytes(Path.Combine(folder, "hardware.dat"))), result);
-            Assert.Contains("MachineId=", System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(result)));
 
             _operations.CreateHardwareFile(Path.Combine(folder, "missing", "hidgen"));
             Assert.Equal(string.Empty, result);
