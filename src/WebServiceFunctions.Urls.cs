@@ -27,6 +27,7 @@ namespace SupportLib
         private const string DownloadLiscenseFilesUrl = "lk/DownloadLiscenseFiles.aspx";
         private const string AddDemoSaleUrl = "lk/AddDemoSale.aspx";
         private const string GetProxifierLicenseKeyUrl = "lk/GetProxifierLicenseKey.aspx";
+        private const string ReportBugUrl = "lk/ReportBug.aspx";
 
         /// <summary>
         /// The server's RSA public key; replies must be signed with its private half.

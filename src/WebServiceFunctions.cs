@@ -902,7 +902,29 @@ namespace SupportLib {
             }
         }
         
-        public void ReportBug (string login, string pass, string message) { }
+        public void ReportBug (string login, string pass, string message) {
+            try
+            {
+                TraceRequests("ReportBug (+)");
+                var data = new Dictionary<string, string> {
+                    { "UserLoginMail", login },
+                    { "UserPassword", pass },
+                    { "BugMessage", message }
+                };
+
+                var httpResponse = HttpPostAsync(ReportBugUrl, data).Result;
+                if (!httpResponse.Item1)
+                    TraceRequests($"Ошибка при запросе: {httpResponse.Item2}");
+            }
+            catch (Exception e)
+            {
+                Logger.Write(StringResources.UnknownServerError, e);
+            }
+            finally
+            {
+                TraceRequests("ReportBug (-)");
+            }
+        }
 
         /// <summary>
         /// Returns true and logs when the reply text starts with "0x", the server's error-code

@@ -2,9 +2,9 @@
 // the posts of WebServiceFunctions ("key$value" pairs joined with "@") with <response>...</response>.
 // Sign-in is a plain stand-in with its accounts in memory. Billing answers unpaid: only a test's
 // own AddPurchase or AddSale call gives an account a purchase or a sale. The licence server always
-// refuses, and so does the trial (demo sale), also on their SOAP 1.1 services. Replies other than
-// sign-in are packed with the server's private key below, whose public half is
-// WebServiceFunctions.PublicKey.
+// refuses, and so does the trial (demo sale), also on their SOAP 1.1 services. Bug reports are kept
+// in BugReports. Replies other than sign-in and bug reports are packed with the server's private
+// key below, whose public half is WebServiceFunctions.PublicKey.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -35,6 +35,11 @@ namespace UserAreaServer
 
         private readonly HttpListener _listener = new HttpListener();
         private readonly List<Account> _accounts = new List<Account>();
+
+        /// <summary>
+        /// Each bug report received, in arrival order: the login as sent, and the message.
+        /// </summary>
+        public readonly List<KeyValuePair<string, string>> BugReports = new List<KeyValuePair<string, string>>();
 
         public UserAreaServer(string address)
         {
@@ -149,6 +154,9 @@ namespace UserAreaServer
                     return SignedIn(account, fields) ? $"user:{account.User.UserId}:{account.User.Login}" : "error:" + PC.s1;
                 case "ResolveUserLoginStandAlone":
                     return account != null ? "user:" + account.User.Login : "error:" + PC.s1;
+                case "ReportBug":
+                    BugReports.Add(new KeyValuePair<string, string>(login, fields["BugMessage"]));
+                    return "user";
             }
 
             var package = new RsaUniPacker(PrivateKey, new List<string>()).DecryptData(Convert.FromBase64String(fields["UserPublicKey"]));

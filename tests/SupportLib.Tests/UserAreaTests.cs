@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using InstGlobal.UserAuth;
 using InstInterface;
@@ -201,6 +202,16 @@ namespace SupportLib.Tests
 
             Assert.Equal(new[] { "s4", "s5" }, UserAreaFunctions.Instance.GetSaleIdsForUser(user.Login, user.PasswordHash, Product.TypeID, "ru", "1.0"));
             Assert.Throws<InvalidOperationException>(() => UserAreaFunctions.Instance.GetSalesForUser(user.Login, user.PasswordHash, "Unknown"));
+        }
+
+        [Fact]
+        public void BugReportsReachTheServerWithTheLastLogin()
+        {
+            var user = NewUser();
+            UserAreaFunctions.Instance.IsUserExists(user.Login, user.PasswordHash, out _, out _, out _);
+            var message = "report " + Guid.NewGuid().ToString("N");
+            UserAreaFunctions.Instance.ReportBug(message);
+            Assert.Contains(new KeyValuePair<string, string>(user.Login, message), _server.BugReports);
         }
     }
 
