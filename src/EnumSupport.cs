@@ -19,10 +19,10 @@ namespace SupportLib
             var fi = value.GetType().GetField(value.ToString());
 
             var attributes =
-                (DescriptionAttribute[])fi.GetCustomAttributes(typeof(DescriptionAttribute), false);
+                (DescriptionAttribute[])fi?.GetCustomAttributes(typeof(DescriptionAttribute), false);
 
             // A combined flags value or an undefined number has no matching field, so fi is null
-            // there and the call above throws.
+            // there and the name text is returned.
             if (attributes != null && attributes.Length > 0)
                 return attributes.First().Description;
 

@@ -166,7 +166,8 @@ namespace SupportLib
                 // the failure.
                 Logger.Write("Error while creating HardwareIdFile" + ex, ex);
             }
-            
+            hidGen?.Dispose();
+
             if (CreateHardwareFileDone != null) CreateHardwareFileDone.Invoke(fileHWIDBase64);
         }
 

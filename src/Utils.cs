@@ -80,7 +80,7 @@ namespace SupportLib
         /// </summary>
         public static string HashString(string value)
         {
-            var md5 = new MD5CryptoServiceProvider();
+            using var md5 = new MD5CryptoServiceProvider();
             var data = Encoding.ASCII.GetBytes(value);
             data = md5.ComputeHash(data);
             var sBuilder = string.Empty;
@@ -110,7 +110,7 @@ namespace SupportLib
                     // Reached only when the hash fails with a message containing PC.s14; the value
                     // under PC.s16 is set to 0 and the hash is retried once, so a false result
                     // means either no key, a zero value already, or a second failure.
-                    var regKey = Registry.LocalMachine.OpenSubKey(PC.s15, true);
+                    using var regKey = Registry.LocalMachine.OpenSubKey(PC.s15, true);
                     if (regKey != null)
                     {
                         // The direct cast throws if the value is missing or not a DWORD; that
@@ -168,7 +168,7 @@ namespace SupportLib
 						desc.InstallDir = (string)mainKey.GetValue(PC.s28);
 						var files = new List<FileSystemInfo>();
 						var instPath = mainKey.GetValue(PC.s28) as string;
-						var colKey = mainKey.OpenSubKey(PC.s29, false);
+						using var colKey = mainKey.OpenSubKey(PC.s29, false);
 						if (colKey != null)
 						{
 							var colPath = colKey.GetValue(null) as string;
@@ -339,14 +339,14 @@ namespace SupportLib
             {
                 Logger.Write(PC.s39 + manufacturer + PC.s21);
 
-                var manufacturerKey = Registry.CurrentUser.OpenSubKey(PC.s40 + manufacturer);
+                using var manufacturerKey = Registry.CurrentUser.OpenSubKey(PC.s40 + manufacturer);
                 if (manufacturerKey == null)
                     return false;
                 foreach (string path in new List<string>(manufacturerKey.GetSubKeyNames()))
                 {
                     // Subkey name serves as the product name; Manufacturer and RegistryPath are
                     // left unset here.
-                    var productKey = manufacturerKey.OpenSubKey(path);
+                    using var productKey = manufacturerKey.OpenSubKey(path);
                     var productDescription = new ProductDescription
                     {
                         Name = path,
