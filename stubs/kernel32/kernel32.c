@@ -18,8 +18,8 @@
 #define INVALID_HANDLE_VALUE ((void *)-1)
 #define ERROR_INVALID_HANDLE 6
 #define ERROR_BROKEN_PIPE 109
-#define ERROR_NO_DATA 232
 #define ERROR_PIPE_BUSY 231
+#define ERROR_NO_DATA 232
 #define ERROR_PIPE_NOT_CONNECTED 233
 
 typedef struct {
