@@ -11,7 +11,7 @@ namespace SupportLib
         public const string AuthenticationError = "Ошибка аутентификации на сервере";
         public const string AuthenticationServerError = "error:authentication error";
         public const string UnknownError = "error:unknown error";
-        public const string InvalidLogin = "error:" + Globals_Static.PC.s2;
+        public const string InvalidLogin = "error:" + Globals_Static.PC.InvalidLoginOrPassword;
         public const string GetSaleForUserErrorServer = "error:sale list error";
         public const string ServerKeyError = "Ответ сервера не подписан ключом сервера";
         /// <summary>

@@ -42,24 +42,24 @@ namespace SupportLib
 
             switch(s)
             {
-                case PC.s1: return ErrCode.NoSuchUser;
-                case PC.s2: return ErrCode.NoSuchUser;
-                case PC.s3: return ErrCode.NoSuchProduct;
-                case PC.s4: return ErrCode.ThisHardwareIsVirtualPc;
-                case PC.s5: return ErrCode.CanNotDeleteHardware;
-                case PC.s6: return ErrCode.DemoExpired;
-                case PC.s7: return ErrCode.UserAlreadyExists;
-                case PC.s8: return ErrCode.NoSuchHardwareForThisSale;
-                case PC.s9: return ErrCode.InvalidHardwareFile;
-                case PC.s10: return ErrCode.UntrustedIp;
-                case PC.s11: return ErrCode.CannotActivateThisHardware;
-                case PC.s12: return ErrCode.BlockedIp;
+                case PC.NoSuchUser: return ErrCode.NoSuchUser;
+                case PC.InvalidLoginOrPassword: return ErrCode.NoSuchUser;
+                case PC.NoSuchProduct: return ErrCode.NoSuchProduct;
+                case PC.ThisHardwareIsVirtualPc: return ErrCode.ThisHardwareIsVirtualPc;
+                case PC.CanNotDeleteHardware: return ErrCode.CanNotDeleteHardware;
+                case PC.DemoExpired: return ErrCode.DemoExpired;
+                case PC.UserAlreadyExists: return ErrCode.UserAlreadyExists;
+                case PC.NoSuchHardwareForThisSale: return ErrCode.NoSuchHardwareForThisSale;
+                case PC.InvalidHardwareFile: return ErrCode.InvalidHardwareFile;
+                case PC.UntrustedIp: return ErrCode.UntrustedIp;
+                case PC.CannotActivateThisHardware: return ErrCode.CannotActivateThisHardware;
+                case PC.BlockedIp: return ErrCode.BlockedIp;
                 // Empty or whitespace-only input means no error and is neither reported nor
                 // logged.
                 case "": return ErrCode.None;
                 default:
                     // The raw text, not the normalized one, is logged for unmatched errors.
-                    Logger.WriteE(string.Format(Err.s1, errorText));
+                    Logger.WriteE(string.Format(Err.UnknownServerText, errorText));
                     return ErrCode.UnknownError;
             }
         }
@@ -83,13 +83,13 @@ namespace SupportLib
             using var md5 = new MD5CryptoServiceProvider();
             var data = Encoding.ASCII.GetBytes(value);
             data = md5.ComputeHash(data);
-            var sBuilder = string.Empty;
+            var hex = string.Empty;
             for(var i = 0; i < data.Length; i++)
             {
-                sBuilder += data[i].ToString("X2").ToLower();
+                hex += data[i].ToString("X2").ToLower();
             }
 
-            return sBuilder;
+            return hex;
         }
 
         /// <summary>
@@ -99,35 +99,34 @@ namespace SupportLib
         {
             try
             {
-                HashString(PC.s13);
+                HashString(PC.HashTestText);
                 return true;
             }
             catch (InvalidOperationException ex)
             {
                 Logger.Write(string.Empty, ex);
-                if (ex.Message.Contains(PC.s14))
+                if (ex.Message.Contains(PC.FipsErrorMarker))
                 {
-                    // Reached only when the hash fails with a message containing PC.s14; the value
-                    // under PC.s16 is set to 0 and the hash is retried once, so a false result
+                    // Reached only when the hash fails with a message containing PC.FipsErrorMarker; the value
+                    // under PC.FipsEnabledValue is set to 0 and the hash is retried once, so a false result
                     // means either no key, a zero value already, or a second failure.
-                    using var regKey = Registry.LocalMachine.OpenSubKey(PC.s15, true);
+                    using var regKey = Registry.LocalMachine.OpenSubKey(PC.FipsAlgorithmPolicyKey, true);
                     if (regKey != null)
                     {
                         // The direct cast throws if the value is missing or not a DWORD; that
                         // exception is not an InvalidOperationException and escapes this method.
-                        var cacheValMashal = (int)regKey.GetValue(PC.s16);
-                        if (cacheValMashal != 0)
+                        var fipsEnabled = (int)regKey.GetValue(PC.FipsEnabledValue);
+                        if (fipsEnabled != 0)
                         {
-                            regKey.SetValue(PC.s16, 0);
+                            regKey.SetValue(PC.FipsEnabledValue, 0);
                             try
                             {
-                                HashString(PC.s13);
+                                HashString(PC.HashTestText);
                                 return true;
                             }
                             catch (InvalidOperationException ex2)
                             {
                                 Logger.Write(string.Empty, ex2);
-                                ex2.Message.Contains(PC.s14);
                                 return false;
                             }
                         }
@@ -148,27 +147,27 @@ namespace SupportLib
 			try
 			{
 				var productRegistered = true;
-				var regName = string.Format(PC.s19, manufacturer, locale, name, version);
+				var regName = string.Format(PC.ProductKeyFormat, manufacturer, locale, name, version);
 				var versionProduct = new Version(version);
-				Logger.Write(PC.s20 + regName + PC.s21);
+				Logger.Write(PC.CheckingRegistrationLog + regName + PC.LogQuote);
                 using (var mainKey = Registry.CurrentUser.OpenSubKey(regName))
 				{
 					if (mainKey != null)
 					{
 						desc.Name = name;
-						desc.TypeID = (string)mainKey.GetValue(PC.s22);
+						desc.TypeID = (string)mainKey.GetValue(PC.TypeIdValue);
 						// Build dates are stored as the string form of DateTime.ToBinary; a
 						// missing value makes long.Parse throw and the whole check returns false.
-						desc.BuildDate = DateTime.FromBinary(long.Parse((string)mainKey.GetValue(PC.s23)));
-						desc.BuildId = mainKey.GetValue(PC.s24) as string ?? string.Empty;
-						desc.Version = (string)mainKey.GetValue(PC.s25);
-						desc.Locale = (string)mainKey.GetValue(PC.s26);
-						desc.Manufacturer = PC.s27;
+						desc.BuildDate = DateTime.FromBinary(long.Parse((string)mainKey.GetValue(PC.BuildDateValue)));
+						desc.BuildId = mainKey.GetValue(PC.BuildIdValue) as string ?? string.Empty;
+						desc.Version = (string)mainKey.GetValue(PC.VersionValue);
+						desc.Locale = (string)mainKey.GetValue(PC.LocaleValue);
+						desc.Manufacturer = PC.ManufacturerName;
 						desc.RegistryPath = regName;
-						desc.InstallDir = (string)mainKey.GetValue(PC.s28);
+						desc.InstallDir = (string)mainKey.GetValue(PC.InstallDirValue);
 						var files = new List<FileSystemInfo>();
-						var instPath = mainKey.GetValue(PC.s28) as string;
-						using var colKey = mainKey.OpenSubKey(PC.s29, false);
+						var instPath = mainKey.GetValue(PC.InstallDirValue) as string;
+						using var colKey = mainKey.OpenSubKey(PC.CollectedFilesKey, false);
 						if (colKey != null)
 						{
 							var colPath = colKey.GetValue(null) as string;
@@ -176,15 +175,15 @@ namespace SupportLib
 							{
 								if(File.Exists(colPath))
 								{
-									var files2 = File.ReadAllLines(colPath);
+									var collectedLines = File.ReadAllLines(colPath);
 									// The collection file is read as pairs of lines: a path, then
-									// a marker line where PC.s31 means directory. An odd line
-									// count makes files2[i+1] throw on the last entry, which the
+									// a marker line where PC.DirectoryMarker means directory. An odd line
+									// count makes collectedLines[i+1] throw on the last entry, which the
 									// outer catch turns into false.
-									for(int i=0;i<files2.Length;i+=2)
+									for(int i=0;i<collectedLines.Length;i+=2)
 									{
-										if (files2[i].Contains(PC.s30))
-											files.Add(files2[i+1] == PC.s31?(FileSystemInfo)new DirectoryInfo(files2[i]):new FileInfo(files2[i]));
+										if (collectedLines[i].Contains(PC.DirectorySeparator))
+											files.Add(collectedLines[i+1] == PC.DirectoryMarker?(FileSystemInfo)new DirectoryInfo(collectedLines[i]):new FileInfo(collectedLines[i]));
 									}
 								}
 							}
@@ -193,8 +192,8 @@ namespace SupportLib
 								// With no default value on the key, each value name is a path and
 								// its data is the directory marker, the same pairing as the file
 								// form.
-								foreach (var str in new List<string>(colKey.GetValueNames()).FindAll(valName => valName.Contains(PC.s30)))
-									files.Add(colKey.GetValue(str) as string == PC.s31 ? (FileSystemInfo)new DirectoryInfo(str) : new FileInfo(str));
+								foreach (var str in new List<string>(colKey.GetValueNames()).FindAll(valName => valName.Contains(PC.DirectorySeparator)))
+									files.Add(colKey.GetValue(str) as string == PC.DirectoryMarker ? (FileSystemInfo)new DirectoryInfo(str) : new FileInfo(str));
 							}
 						}
 						// The install directory itself is excluded; every other collected entry
@@ -208,8 +207,8 @@ namespace SupportLib
 						// With no key for this exact version, the product is not registered, and
 						// only older installs are gathered as candidates.
 						productRegistered = false;
-						var oldMainPath = string.Format(PC.s32, manufacturer, locale, name);
-						var olbMainPathReg = string.Format(PC.s33, manufacturer, name);
+						var oldMainPath = string.Format(PC.LocaleKeyFormat, manufacturer, locale, name);
+						var oldMainPathReg = string.Format(PC.OldProductKeyFormat, manufacturer, name);
 						using (var manufacturerKeyTemp = Registry.CurrentUser.OpenSubKey(oldMainPath))
 						{
 							if (manufacturerKeyTemp != null)
@@ -222,14 +221,14 @@ namespace SupportLib
 											ProductDescription productDescription = new ProductDescription()
 											{
 												Name = name,
-												TypeID = (string) productKeyTemp.GetValue(PC.s22),
-												BuildDate = DateTime.FromBinary(long.Parse((string) productKeyTemp.GetValue(PC.s23))),
-												BuildId = productKeyTemp.GetValue(PC.s24) as string ?? string.Empty,
-												Version = (string) productKeyTemp.GetValue(PC.s25),
-												Locale = (string) productKeyTemp.GetValue(PC.s26),
-												Manufacturer = PC.s27,
-												RegistryPath = string.Format(PC.s34, oldMainPath, path),
-												InstallDir = (string) productKeyTemp.GetValue(PC.s28)
+												TypeID = (string) productKeyTemp.GetValue(PC.TypeIdValue),
+												BuildDate = DateTime.FromBinary(long.Parse((string) productKeyTemp.GetValue(PC.BuildDateValue))),
+												BuildId = productKeyTemp.GetValue(PC.BuildIdValue) as string ?? string.Empty,
+												Version = (string) productKeyTemp.GetValue(PC.VersionValue),
+												Locale = (string) productKeyTemp.GetValue(PC.LocaleValue),
+												Manufacturer = PC.ManufacturerName,
+												RegistryPath = string.Format(PC.PathJoinFormat, oldMainPath, path),
+												InstallDir = (string) productKeyTemp.GetValue(PC.InstallDirValue)
 											};
 											var anotherVersion = new Version(productDescription.Version);
 											// Only versions strictly lower than the requested one
@@ -247,21 +246,21 @@ namespace SupportLib
 						}
 						// Older layout without a locale level; its install directory is built from
 						// the stored directory plus the product name.
-						using (var productKeyTemp = Registry.CurrentUser.OpenSubKey(olbMainPathReg))
+						using (var productKeyTemp = Registry.CurrentUser.OpenSubKey(oldMainPathReg))
 						{
 							if (productKeyTemp!= null)
 							{
 								ProductDescription productDescription = new ProductDescription()
 								{
 									Name = name,
-									TypeID = (string) productKeyTemp.GetValue(PC.s22),
-									BuildDate = DateTime.FromBinary(long.Parse((string) productKeyTemp.GetValue(PC.s23))),
-									BuildId = productKeyTemp.GetValue(PC.s24) as string ?? string.Empty,
-									Version = (string) productKeyTemp.GetValue(PC.s25),
-									Locale = (string) productKeyTemp.GetValue(PC.s26),
-									Manufacturer =( PC.s27),
-									RegistryPath = olbMainPathReg,
-									InstallDir = string.Format(PC.s34, productKeyTemp.GetValue(PC.s28), name),
+									TypeID = (string) productKeyTemp.GetValue(PC.TypeIdValue),
+									BuildDate = DateTime.FromBinary(long.Parse((string) productKeyTemp.GetValue(PC.BuildDateValue))),
+									BuildId = productKeyTemp.GetValue(PC.BuildIdValue) as string ?? string.Empty,
+									Version = (string) productKeyTemp.GetValue(PC.VersionValue),
+									Locale = (string) productKeyTemp.GetValue(PC.LocaleValue),
+									Manufacturer = PC.ManufacturerName,
+									RegistryPath = oldMainPathReg,
+									InstallDir = string.Format(PC.PathJoinFormat, productKeyTemp.GetValue(PC.InstallDirValue), name),
 									OldInstallStyle = true
 								};
 								var anotherVersion = new Version(productDescription.Version);
@@ -277,7 +276,7 @@ namespace SupportLib
 			}
 			catch(Exception ex)
 			{
-				Logger.Write(PC.s35 + ex, ex);
+				Logger.Write(PC.ReadRegistrationError + ex, ex);
 				return false;
 			}
         }
@@ -290,19 +289,19 @@ namespace SupportLib
         {
             try
             {
-                string regName = string.Format(PC.s19, manufacturer, locale, product, version);
+                string regName = string.Format(PC.ProductKeyFormat, manufacturer, locale, product, version);
                 var dateTime= new DateTime();
                 using (var mainKey = Registry.CurrentUser.OpenSubKey(regName))
                 {
-                    if (mainKey.GetValue(PC.s36) == null)
+                    if (mainKey.GetValue(PC.LastLicenseHelperStartValue) == null)
                         return dateTime;
-                    dateTime = DateTime.FromBinary(long.Parse((string) mainKey.GetValue(PC.s36)));
+                    dateTime = DateTime.FromBinary(long.Parse((string) mainKey.GetValue(PC.LastLicenseHelperStartValue)));
                 }
                 return dateTime;
             }
             catch(Exception ex)
             {
-                Logger.Write( PC.s37+ex, ex);
+                Logger.Write( PC.ReadLastStartError+ex, ex);
                 return DateTime.Now;
             }
 
@@ -317,14 +316,14 @@ namespace SupportLib
         {
             try
             {
-                string regName = string.Format(PC.s19, manufacturer, locale, product, version);
+                string regName = string.Format(PC.ProductKeyFormat, manufacturer, locale, product, version);
                 using (RegistryKey mainKey = Registry.CurrentUser.OpenSubKey(regName, true))
                 {
-                    mainKey.SetValue(PC.s36, dateTime.ToBinary().ToString());
+                    mainKey.SetValue(PC.LastLicenseHelperStartValue, dateTime.ToBinary().ToString());
                 }
             }catch(Exception ex)
             {
-                Logger.Write(PC.s38 + ex, ex);
+                Logger.Write(PC.WriteLastStartError + ex, ex);
             }
         }
 
@@ -337,9 +336,9 @@ namespace SupportLib
             products = new List<ProductDescription>();
             try
             {
-                Logger.Write(PC.s39 + manufacturer + PC.s21);
+                Logger.Write(PC.ReadingInstalledProductsLog + manufacturer + PC.LogQuote);
 
-                using var manufacturerKey = Registry.CurrentUser.OpenSubKey(PC.s40 + manufacturer);
+                using var manufacturerKey = Registry.CurrentUser.OpenSubKey(PC.SoftwareKeyPrefix + manufacturer);
                 if (manufacturerKey == null)
                     return false;
                 foreach (string path in new List<string>(manufacturerKey.GetSubKeyNames()))
@@ -350,12 +349,12 @@ namespace SupportLib
                     var productDescription = new ProductDescription
                     {
                         Name = path,
-                        TypeID = (string) productKey.GetValue(PC.s22),
-                        BuildDate = DateTime.FromBinary(long.Parse((string) productKey.GetValue(PC.s23))),
-                        BuildId = productKey.GetValue(PC.s24) as string ?? string.Empty,
-                        Version = (string) productKey.GetValue(PC.s25),
-                        Locale = (string) productKey.GetValue(PC.s26),
-                        InstallDir = (string) productKey.GetValue(PC.s28)
+                        TypeID = (string) productKey.GetValue(PC.TypeIdValue),
+                        BuildDate = DateTime.FromBinary(long.Parse((string) productKey.GetValue(PC.BuildDateValue))),
+                        BuildId = productKey.GetValue(PC.BuildIdValue) as string ?? string.Empty,
+                        Version = (string) productKey.GetValue(PC.VersionValue),
+                        Locale = (string) productKey.GetValue(PC.LocaleValue),
+                        InstallDir = (string) productKey.GetValue(PC.InstallDirValue)
                     };
                     products.Add(productDescription);
                 }
@@ -365,7 +364,7 @@ namespace SupportLib
             }
             catch (Exception ex)
             {
-                Logger.Write(PC.s35 + ex, ex);
+                Logger.Write(PC.ReadRegistrationError + ex, ex);
                 return false;
             }
         }

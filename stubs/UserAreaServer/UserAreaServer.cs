@@ -144,16 +144,16 @@ namespace UserAreaServer
             {
                 case "RegisterDemoUser":
                     if (fields["UserHash"] != Utils.HashString(fields["UserLogin"] + fields["UserLocale"] + "CyneRex"))
-                        return "error:" + PC.s2;
+                        return "error:" + PC.InvalidLoginOrPassword;
                     if (account != null)
-                        return "error:" + PC.s7;
+                        return "error:" + PC.UserAlreadyExists;
                     account = new Account { User = new User { Login = fields["UserLogin"], UserId = (1000 + _accounts.Count).ToString(), Password = Guid.NewGuid().ToString("N") } };
                     _accounts.Add(account);
                     return $"user:{account.User.Login}:{account.User.UserId}:{account.User.Password}";
                 case "IsUserExistsStandAlone":
-                    return SignedIn(account, fields) ? $"user:{account.User.UserId}:{account.User.Login}" : "error:" + PC.s1;
+                    return SignedIn(account, fields) ? $"user:{account.User.UserId}:{account.User.Login}" : "error:" + PC.NoSuchUser;
                 case "ResolveUserLoginStandAlone":
-                    return account != null ? "user:" + account.User.Login : "error:" + PC.s1;
+                    return account != null ? "user:" + account.User.Login : "error:" + PC.NoSuchUser;
                 case "ReportBug":
                     BugReports.Add(new KeyValuePair<string, string>(login, fields["BugMessage"]));
                     return "user";
@@ -174,17 +174,17 @@ namespace UserAreaServer
             if (request == "GetSaleForUser")
                 return SalesXml(account);
             if (account == null)
-                return "error:" + PC.s1;
+                return "error:" + PC.NoSuchUser;
             switch (request)
             {
                 case "GetPurchasedProducts":
                     return string.Join("<br></br>", account.Purchases);
                 case "DownloadLiscenseFiles":
-                    return "user:" + PC.s11;
+                    return "user:" + PC.CannotActivateThisHardware;
                 case "AddDemoSale":
-                    return "error:" + PC.s6;
+                    return "error:" + PC.DemoExpired;
                 default:
-                    return "error:" + PC.s11;
+                    return "error:" + PC.CannotActivateThisHardware;
             }
         }
 
@@ -197,7 +197,7 @@ namespace UserAreaServer
             XNamespace soap = "http://schemas.xmlsoap.org/soap/envelope/";
             XNamespace tempuri = "http://tempuri.org/";
             var demoService = new[] { "RegisterUser", "RegisterUserExt", "PutUsage", "GetCaptcha", "PassCaptcha" };
-            var result = operation == "PassCaptcha" ? "false" : "error:" + (demoService.Contains(operation) ? PC.s6 : PC.s11);
+            var result = operation == "PassCaptcha" ? "false" : "error:" + (demoService.Contains(operation) ? PC.DemoExpired : PC.CannotActivateThisHardware);
             return new XElement(soap + "Envelope", new XAttribute(XNamespace.Xmlns + "soap", soap),
                 new XElement(soap + "Body", new XElement(tempuri + (operation + "Response"),
                     new XElement(tempuri + (operation + "Result"), result)))).ToString();
@@ -207,7 +207,7 @@ namespace UserAreaServer
         {
             const string date = "dd.MM.yyyy";
             if (account == null)
-                return new XElement("user", new XAttribute("result", PC.s1)).ToString();
+                return new XElement("user", new XAttribute("result", PC.NoSuchUser)).ToString();
             return new XElement("user", new XAttribute("result", "user:"),
                 new XElement("products", account.Sales.Select(sale => new XElement("product",
                     new XElement("saleId", sale.Id),
