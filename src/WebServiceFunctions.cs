@@ -81,7 +81,7 @@ namespace SupportLib {
             }
             catch (Exception e)
             {
-                Logger.Write(string.Format($"Ошибка инициализации объекта для работы с ресурсом {InstOrgRuUrl} и {InstOrgCnUrl}"), e);
+                Logger.Write($"Ошибка инициализации объекта для работы с ресурсом {InstOrgRuUrl} и {InstOrgCnUrl}", e);
                 _rInitialized = false;
             }
         }
@@ -206,15 +206,13 @@ namespace SupportLib {
             using (var response = await _httpClient.SendAsync(request))
             {
                 TraceRequests($"Status code: {response.StatusCode}");
-                // After the flip below, returnValue equals IsSuccessStatusCode; Item1 is true only
-                // for 2xx replies.
-                var returnValue = !response.IsSuccessStatusCode;
+                // Item1 is true only for 2xx replies.
+                var returnValue = response.IsSuccessStatusCode;
                 // 403 is the one status that throws, so every caller can map it to
                 // AuthenticationServerError; any other failure status returns its body text in
                 // Item2.
                 if(response.StatusCode == HttpStatusCode.Forbidden)
                     throw new AuthenticationException("Forbidden. Invalid client credentials");
-                returnValue = !returnValue;
                 var responseString = await response.Content.ReadAsStringAsync();
                 return new Tuple<bool, string>(returnValue, responseString);
             }
@@ -405,14 +403,14 @@ namespace SupportLib {
                     return responseNode.InnerText;
                 }
 
-                var keyPair = _rsaUniPacker.DecryptData(Convert.FromBase64String(responseNode.InnerText));
+                var decrypted = _rsaUniPacker.DecryptData(Convert.FromBase64String(responseNode.InnerText));
 
                 // Both a failed decryption and a missing server signature reject the reply, so an
                 // unsigned but readable reply is never returned.
-                if(keyPair.IsErrorDecryption || !keyPair.IsSigned)
+                if(decrypted.IsErrorDecryption || !decrypted.IsSigned)
                     throw new Exception(StringResources.ServerKeyError);
-                TraceRequests($"(-) Product: {keyPair.DecriptionResult}");
-                return keyPair.DecriptionResult;
+                TraceRequests($"(-) Product: {decrypted.DecriptionResult}");
+                return decrypted.DecriptionResult;
             }
             catch (AuthenticationException e)
             {
@@ -470,12 +468,12 @@ namespace SupportLib {
                     return responseNode.InnerText;
                 }
 
-                var keyPair = _rsaUniPacker.DecryptData(Convert.FromBase64String(responseNode.InnerText));
+                var decrypted = _rsaUniPacker.DecryptData(Convert.FromBase64String(responseNode.InnerText));
 
-                if(keyPair.IsErrorDecryption || !keyPair.IsSigned)
+                if(decrypted.IsErrorDecryption || !decrypted.IsSigned)
                     throw new Exception(StringResources.ServerKeyError);
-                TraceRequests($"(-) Продукт: {keyPair.DecriptionResult}");
-                return keyPair.DecriptionResult;
+                TraceRequests($"(-) Продукт: {decrypted.DecriptionResult}");
+                return decrypted.DecriptionResult;
             }
             catch (AuthenticationException e)
             {
@@ -532,12 +530,12 @@ namespace SupportLib {
                     return responseNode.InnerText;
                 }
 
-                var keyPair = _rsaUniPacker.DecryptData(Convert.FromBase64String(responseNode.InnerText));
+                var decrypted = _rsaUniPacker.DecryptData(Convert.FromBase64String(responseNode.InnerText));
 
-                if(keyPair.IsErrorDecryption || !keyPair.IsSigned)
+                if(decrypted.IsErrorDecryption || !decrypted.IsSigned)
                     throw new Exception(StringResources.ServerKeyError);
-                TraceRequests($"(-) {keyPair.DecriptionResult}");
-                return keyPair.DecriptionResult;
+                TraceRequests($"(-) {decrypted.DecriptionResult}");
+                return decrypted.DecriptionResult;
             }
             catch (AuthenticationException e)
             {
@@ -546,7 +544,7 @@ namespace SupportLib {
             }
             catch (Exception e)
             {
-                Logger.Write($"{StringResources.UnknownServerError}", e);
+                Logger.Write(StringResources.UnknownServerError, e);
                 return StringResources.UnknownError;
             }
             finally
@@ -592,12 +590,12 @@ namespace SupportLib {
                     return responseNode.InnerText;
                 }
 
-                var keyPair = _rsaUniPacker.DecryptData(Convert.FromBase64String(responseNode.InnerText));
+                var decrypted = _rsaUniPacker.DecryptData(Convert.FromBase64String(responseNode.InnerText));
 
-                if(keyPair.IsErrorDecryption || !keyPair.IsSigned)
+                if(decrypted.IsErrorDecryption || !decrypted.IsSigned)
                     throw new Exception(StringResources.ServerKeyError);
-                TraceRequests($"(-) {keyPair.DecriptionResult}");
-                return keyPair.DecriptionResult;
+                TraceRequests($"(-) {decrypted.DecriptionResult}");
+                return decrypted.DecriptionResult;
             }
             catch (AuthenticationException e)
             {
@@ -606,7 +604,7 @@ namespace SupportLib {
             }
             catch (Exception e)
             {
-                Logger.Write($"{StringResources.UnknownServerError}", e);
+                Logger.Write(StringResources.UnknownServerError, e);
                 return StringResources.UnknownError;
             }
             finally
@@ -649,12 +647,12 @@ namespace SupportLib {
                     return responseNode.InnerText;
                 }
 
-                var keyPair = _rsaUniPacker.DecryptData(Convert.FromBase64String(responseNode.InnerText));
+                var decrypted = _rsaUniPacker.DecryptData(Convert.FromBase64String(responseNode.InnerText));
 
-                if(keyPair.IsErrorDecryption || !keyPair.IsSigned)
+                if(decrypted.IsErrorDecryption || !decrypted.IsSigned)
                     throw new Exception(StringResources.ServerKeyError);
-                TraceRequests($"(-) {keyPair.DecriptionResult}");
-                return keyPair.DecriptionResult;
+                TraceRequests($"(-) {decrypted.DecriptionResult}");
+                return decrypted.DecriptionResult;
             }
             catch (AuthenticationException e)
             {
@@ -663,7 +661,7 @@ namespace SupportLib {
             }
             catch (Exception e)
             {
-                Logger.Write($"{StringResources.UnknownServerError}", e);
+                Logger.Write(StringResources.UnknownServerError, e);
                 return StringResources.UnknownError;
             }
             finally
@@ -711,12 +709,12 @@ namespace SupportLib {
                     return responseNode.InnerText;
                 }
 
-                var keyPair = _rsaUniPacker.DecryptData(Convert.FromBase64String(responseNode.InnerText));
+                var decrypted = _rsaUniPacker.DecryptData(Convert.FromBase64String(responseNode.InnerText));
 
-                if(keyPair.IsErrorDecryption || !keyPair.IsSigned)
+                if(decrypted.IsErrorDecryption || !decrypted.IsSigned)
                     throw new Exception(StringResources.ServerKeyError);
-                TraceRequests($"(-) {keyPair.DecriptionResult}");
-                return keyPair.DecriptionResult;
+                TraceRequests($"(-) {decrypted.DecriptionResult}");
+                return decrypted.DecriptionResult;
             }
             catch (AuthenticationException e)
             {
@@ -725,7 +723,7 @@ namespace SupportLib {
             }
             catch (Exception e)
             {
-                Logger.Write($"{StringResources.UnknownServerError}", e);
+                Logger.Write(StringResources.UnknownServerError, e);
                 return StringResources.UnknownError;
             }
             finally
@@ -767,14 +765,14 @@ namespace SupportLib {
                     return responseNode.InnerText;
                 }
 
-                var keyPair = _rsaUniPacker.DecryptData(Convert.FromBase64String(responseNode.InnerText));
+                var decrypted = _rsaUniPacker.DecryptData(Convert.FromBase64String(responseNode.InnerText));
 
-                if(keyPair.IsErrorDecryption || !keyPair.IsSigned)
+                if(decrypted.IsErrorDecryption || !decrypted.IsSigned)
                     throw new Exception(StringResources.ServerKeyError);
 
                 // Only the length is traced because the result holds license file data.
-                TraceRequests($"(-) DataSize: {keyPair.DecriptionResult.Length}");
-                return keyPair.DecriptionResult;
+                TraceRequests($"(-) DataSize: {decrypted.DecriptionResult.Length}");
+                return decrypted.DecriptionResult;
             }
             catch (AuthenticationException e)
             {
@@ -824,12 +822,12 @@ namespace SupportLib {
                     return responseNode.InnerText;
                 }
 
-                var keyPair = _rsaUniPacker.DecryptData(Convert.FromBase64String(responseNode.InnerText));
+                var decrypted = _rsaUniPacker.DecryptData(Convert.FromBase64String(responseNode.InnerText));
 
-                if(keyPair.IsErrorDecryption || !keyPair.IsSigned)
+                if(decrypted.IsErrorDecryption || !decrypted.IsSigned)
                     throw new Exception(StringResources.ServerKeyError);
-                TraceRequests($"(-) {keyPair.DecriptionResult}");
-                return keyPair.DecriptionResult;
+                TraceRequests($"(-) {decrypted.DecriptionResult}");
+                return decrypted.DecriptionResult;
             }
             catch (AuthenticationException e)
             {
@@ -879,12 +877,12 @@ namespace SupportLib {
                     return responseNode.InnerText;
                 }
 
-                var keyPair = _rsaUniPacker.DecryptData(Convert.FromBase64String(responseNode.InnerText));
+                var decrypted = _rsaUniPacker.DecryptData(Convert.FromBase64String(responseNode.InnerText));
 
-                if(keyPair.IsErrorDecryption || !keyPair.IsSigned)
+                if(decrypted.IsErrorDecryption || !decrypted.IsSigned)
                     throw new Exception(StringResources.ServerKeyError);
-                TraceRequests($"(-) {keyPair.DecriptionResult}");
-                return keyPair.DecriptionResult;
+                TraceRequests($"(-) {decrypted.DecriptionResult}");
+                return decrypted.DecriptionResult;
             }
             catch (AuthenticationException e)
             {
