@@ -311,7 +311,7 @@ namespace SupportLib
                 userSaleDoc.XmlResolver = null;
                 userSaleDoc.LoadXml(saleXML);
 
-                var userResult = (userSaleDoc.SelectSingleNode("user").Attributes["result"].Value);
+                var userResult = userSaleDoc.SelectSingleNode("user").Attributes["result"].Value;
 
                 // The result attribute may carry a "user:" prefix; it is removed so ToErrCode sees
                 // only the code.
